@@ -46,7 +46,7 @@ public class CDebugInv : MonoBehaviour
 
             //下载配置文件
             m_webHelp = new BelterioWebHelp();
-            m_webHelp.Download("ftp://192.168.1.200/VERSION_CN/android/cfg_channel.html", strVerTempPath);
+            m_webHelp.Download(ZaldaDor.Framework.Plugin.CPluginConfig.getInstance().GetConfigString("channelCfg", "ftp://192.168.1.200/VERSION_CN/android/cfg_channel.html"), strVerTempPath);
         }
     }
     void Update()
@@ -139,11 +139,10 @@ public class CDebugInv : MonoBehaviour
             return;
         }
 
-        // Scale is never below 1, so small screens keep the 960x640 layout size. Both factors
-        // divide Screen.width; at 1920 wide, xscale is 2 and yscale is 3, giving a font size of
-        // 36.
+        // Scale is never below 1, so small screens keep the 960x640 layout size. At 1920x1080,
+        // xscale is 2 and yscale is 1.6875, giving a font size of 24.
         float xscale = Mathf.Max(1.0f, (Screen.width / 960.0f));
-        float yscale = Mathf.Max(1.0f, (Screen.width / 640.0f));
+        float yscale = Mathf.Max(1.0f, (Screen.height / 640.0f));
         GUI.skin.button.fontSize = Mathf.RoundToInt(Mathf.Max(xscale, yscale) * 12);
 
         Color color = GUI.backgroundColor;

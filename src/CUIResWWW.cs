@@ -659,7 +659,7 @@ public class CUIResWWW
                             }
                             else
                             {
-                                Int64 localZipLength = BelterioWebHelp.GetLength(m_urlResDownload.GetUrl() + CUIResVersionCfg.GetInstance().LocalResVersion + ".zip");
+                                Int64 localZipLength = BelterioWebHelp.GetLength(m_urlResDownload.GetUrl() + (CUIResVersionCfg.GetInstance().LocalResVersion + 1) + ".zip");
                                 tTrans.GetComponent<UISimpleMsgBox>().ShowMsgBox(string.Format(m_textMap["tipDownload"], ToBytesFormat(localZipLength)), _OnSimpleMsgBoxClkCallBack, m_textMap["confirm"]);
                             }
                         }

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using ZaldaDor.Framework;
-using ZaldaDor.Framework.Resource;
-using ZaldaDor.Framework.Sound;
 using ZaldaDor.Framework.Misc;
 
 /// <summary>

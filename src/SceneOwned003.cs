@@ -25,15 +25,14 @@ public class SceneOwned003 : MonoBehaviour
         m_matActive0 = new Material(Shader.Find("ZaldaDor/Alpha/NoLightColor(One Texture)"));
         m_matActive1 = new Material(Shader.Find("ZaldaDor/Alpha/NoLightColor(One Texture)"));
 
-        // The first light's texture and colour seed both materials; m_matActive0 gets no _Color or
-        // _Scale of its own.
+        // The first light's texture and colour seed both materials.
         Texture texMain = m_EffectLight[0].sharedMaterial.mainTexture;
         Color colDef = m_EffectLight[0].sharedMaterial.GetColor("_Color");
         m_matActive0.mainTexture = texMain;
         m_matActive1.mainTexture = texMain;
+        m_matActive0.SetColor("_Color", colDef);
         m_matActive1.SetColor("_Color", colDef);
-        m_matActive1.SetColor("_Color", colDef);
-        m_matActive1.SetFloat("_Scale", 1.5f);
+        m_matActive0.SetFloat("_Scale", 1.5f);
         m_matActive1.SetFloat("_Scale", 1.5f);
 
         for (int i = 0; i < m_EffectLight.Length; i++)

@@ -3,7 +3,6 @@ using ZaldaDor.Framework;
 using ZaldaDor.Framework.Level;
 using ZaldaDor.Framework.Microclient;
 using ZaldaDor.Framework.Misc;
-using ZaldaDor.Framework.Profiler;
 using UnityEngine;
 
 /// <summary>

@@ -165,6 +165,8 @@ namespace UnityEngine
             m_playing = s;
             return true;
         }
+        // Nothing is blended: the new clip takes over at once.
+        public void CrossFade(string name, float fadeLength) { Play(name); }
         public void Stop() { m_playing = null; }
         public void Sample() { }
 
