@@ -7,7 +7,7 @@ using System;
 using System.IO;
 using UnityEngine;
 
-static class Program
+public static class Program
 {
     static GameObject Child(GameObject parent, string name)
     {
@@ -16,7 +16,7 @@ static class Program
         return go;
     }
 
-    static void RegisterPrefabs()
+    public static void RegisterPrefabs()
     {
         GameObject root = new GameObject("root");
         GameObject camera = Child(Child(root, "UI Root (2D)"), "Camera");
