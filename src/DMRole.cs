@@ -9,7 +9,7 @@ public class DMRole : MonoBehaviour
     /// <summary>
     /// Every dancer not yet destroyed, in the order they woke; DMSceneInterface walks it.
     /// </summary>
-    public static List<DMRole> s_roles = new List<DMRole>();
+    internal static List<DMRole> s_roles = new List<DMRole>();
 
     public int m_posIndex;
     public bool m_bMale;

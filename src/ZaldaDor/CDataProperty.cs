@@ -18,15 +18,5 @@ namespace ZaldaDor
         {
             m_values[key] = val;
         }
-
-        /// <summary>
-        /// The value under key, or null when there is none.
-        /// </summary>
-        public string Get(string key)
-        {
-            string val = null;
-            m_values.TryGetValue(key, out val);
-            return val;
-        }
     }
 }

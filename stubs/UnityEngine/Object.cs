@@ -70,7 +70,7 @@ namespace UnityEngine
             foreach (KeyValuePair<Object, Object> pair in map)
             {
                 if (pair.Key is Component)
-                    CopyFields((Component)pair.Key, (Component)pair.Value, map);
+                    CopyFields(pair.Key, pair.Value, map);
             }
             copy.RefreshTree();
             return copy;
@@ -103,7 +103,7 @@ namespace UnityEngine
         }
 
         // Serialized fields only: public ones and those marked SerializeField.
-        static void CopyFields(Component src, Component dst, Dictionary<Object, Object> map)
+        static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
         {
             for (Type t = src.GetType(); null != t && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
             {
@@ -128,6 +128,21 @@ namespace UnityEngine
                 Array res = (Array)arr.Clone();
                 for (int i = 0; i < res.Length; i++)
                     res.SetValue(Remap(res.GetValue(i), map), i);
+                return res;
+            }
+            // Serialized lists and [Serializable] classes are copied per clone, as the engine does.
+            IList list = val as IList;
+            if (null != list && val.GetType().IsGenericType)
+            {
+                IList res = (IList)Activator.CreateInstance(val.GetType());
+                foreach (object item in list)
+                    res.Add(Remap(item, map));
+                return res;
+            }
+            if (null != val && !(val is Object) && (val.GetType().Attributes & TypeAttributes.Serializable) != 0 && val.GetType().Assembly != typeof(string).Assembly)
+            {
+                object res = Activator.CreateInstance(val.GetType(), true);
+                CopyFields(val, res, map);
                 return res;
             }
             return val;

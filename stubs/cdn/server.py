@@ -1,7 +1,9 @@
 # Stand-in for the game's update server (the CDN that CDebugInv, UIGameStarter and CUIResWWW download
-# from). At start it builds a static folder in a temp dir - channel list, proxy file, version file,
-# UI resource zips made from stubs/cdn/res/<version>/, and the hot-update code module when --code is
-# given - and serves it on 127.0.0.1 with http.server until stopped (Ctrl+C or SIGTERM).
+# from). At start it builds a static folder in a temp dir - channel list (plus an empty and a broken
+# one), proxy files (one whose resource address is missing), version file, UI resource zips made from
+# stubs/cdn/res/<version>/, and the hot-update code module when --code is given - and serves it on
+# 127.0.0.1 with http.server until stopped (Ctrl+C or SIGTERM). Files go out in 8 KB pieces 20 ms
+# apart, so a download lasts some frames, as over a real network.
 # Usage: python3 stubs/cdn/server.py [--port 8765] [--code FILE]   (--port 0 picks a free port)
 import argparse
 import functools
@@ -12,6 +14,7 @@ import signal
 import struct
 import sys
 import tempfile
+import time
 import zipfile
 import zlib
 
@@ -53,6 +56,13 @@ def write_text(path, text):
         f.write(text)
 
 
+class Handler(http.server.SimpleHTTPRequestHandler):
+    def copyfile(self, source, outputfile):
+        for piece in iter(lambda: source.read(8192), b""):
+            outputfile.write(piece)
+            time.sleep(0.02)
+
+
 def build(www, port, code):
     base = "http://127.0.0.1:%d/" % port
     versions = sorted(int(n) for n in os.listdir(os.path.join(HERE, "res")) if n.isdigit())
@@ -62,7 +72,10 @@ def build(www, port, code):
                + channel % ("2", "Local (fallback)", base + "missing/ver.txt;" + base + "ver.txt",
                             base + "missing/;" + base + "res/", base + "missing/;" + base + "code/", base + "res/", base + "ver.txt")
                + "</channels>\n")
+    write_text(os.path.join(www, "VERSION_CN", "android", "cfg_empty.html"), "")
+    write_text(os.path.join(www, "VERSION_CN", "android", "cfg_broken.html"), "<channels><channel id=")
     write_text(os.path.join(www, "proxy.txt"), "%sver.txt,%sres/,%scode/" % (base, base, base))
+    write_text(os.path.join(www, "proxy_nores.txt"), "%sver.txt,%smissing/,%smissing/" % (base, base, base))
     write_text(os.path.join(www, "ver.txt"), "%s,%d\n" % (CODE_VERSION, versions[-1]))
     os.makedirs(os.path.join(www, "res", "full"))
     full = {}
@@ -83,7 +96,7 @@ def main():
     args = parser.parse_args()
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     with tempfile.TemporaryDirectory(prefix="cdn-") as www:
-        handler = functools.partial(http.server.SimpleHTTPRequestHandler, directory=www)
+        handler = functools.partial(Handler, directory=www)
         with http.server.ThreadingHTTPServer(("127.0.0.1", args.port), handler) as server:
             port = server.server_address[1]
             build(www, port, args.code)

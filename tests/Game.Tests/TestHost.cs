@@ -31,20 +31,30 @@ static class TestHost
         Host.Platform = RuntimePlatform.Android;
         Host.PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
         Host.StreamingAssetsPath = Path.Combine(Host.PersistentDataPath, "..", "no-streaming");
+        bool first = null == s_initial;
+        s_initial = s_initial ?? new System.Collections.Generic.Dictionary<FieldInfo, object>();
         foreach (Type type in typeof(CDebugInv).Assembly.GetTypes())
         {
             foreach (FieldInfo f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 if (f.IsLiteral || f.Name.Contains("<") || type.IsGenericTypeDefinition)
                     continue;
-                if (f.GetValue(null) is IList list)
-                    list.Clear();
+                object value = f.GetValue(null);
+                if (first)
+                    s_initial[f] = value;
+                if (value is IList)
+                    ((IList)value).Clear();
+                else if (value is IDictionary)
+                    ((IDictionary)value).Clear();
                 else if (!f.IsInitOnly)
-                    f.SetValue(null, f.FieldType == typeof(string) ? string.Empty : (f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null));
+                    f.SetValue(null, s_initial[f]);
             }
         }
         return Host.PersistentDataPath;
     }
+
+    // The game's static fields as they were before the first test ran.
+    static System.Collections.Generic.Dictionary<FieldInfo, object> s_initial;
 
     public static void Frames(int count, float dt = 1.0f / 30)
     {
