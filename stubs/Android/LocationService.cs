@@ -6,10 +6,9 @@ namespace com.plugin.location
 {
     public class LocationService
     {
-        // Same values as enumLocationState: 0 stopped, 2 running. The position is there at once, so
-        // the service never reports 1 (starting).
+        // Same values as enumLocationState: 0 stopped, 1 running.
         const int c_stateStopped = 0;
-        const int c_stateRunning = 2;
+        const int c_stateRunning = 1;
 
         static int s_state = c_stateStopped;
 
