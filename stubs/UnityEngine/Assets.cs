@@ -54,7 +54,6 @@ namespace UnityEngine
         T Get<T>(string key) { object v; return m_props.TryGetValue(key, out v) ? (T)v : default(T); }
 
         public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-        public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
         public void SetFloat(string name, float value) { m_props[name] = value; }
         public float GetFloat(string name) { return Get<float>(name); }
         public void SetColor(string name, Color value) { m_props[name] = value; }
@@ -128,7 +127,7 @@ namespace UnityEngine
         public float length { get; set; }
     }
 
-    public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
+    public enum WrapMode { Once = 1, Loop = 2 }
 
     public class AnimationState
     {
@@ -144,12 +143,10 @@ namespace UnityEngine
     {
         Dictionary<string, AnimationState> m_states = new Dictionary<string, AnimationState>();
         AnimationState m_playing;
-        public AnimationClip clip { get; set; }
 
         public AnimationState this[string name] { get { AnimationState s; return m_states.TryGetValue(name, out s) ? s : null; } }
         public bool isPlaying { get { return null != m_playing; } }
         public bool IsPlaying(string name) { return null != m_playing && m_playing.name == name; }
-        public AnimationClip GetClip(string name) { AnimationState s = this[name]; return null == s ? null : s.clip; }
 
         public void AddClip(AnimationClip clip, string newName)
         {

@@ -373,7 +373,7 @@ namespace UnityEngine
     public enum RuntimePlatform { WindowsEditor, IPhonePlayer, Android }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum KeyCode { None = 0, Return = 13, Escape = 27, Space = 32, A = 97 }
+    public enum KeyCode { None = 0, Space = 32 }
     public enum TextureWrapMode { Repeat, Clamp }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -24,9 +24,6 @@ namespace UnityEngine
         public static bool operator !=(Object a, Object b) { return !(a == b); }
         public override bool Equals(object o) { return ReferenceEquals(this, o) || (o == null && m_destroyed); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name; }
-
-        public static void Destroy(Object obj) { DestroyImmediate(obj); }
 
         public static void DestroyImmediate(Object obj)
         {
@@ -254,7 +251,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_gameObject; } internal set { m_gameObject = value; } }
         public override string name { get { return m_gameObject.name; } set { m_gameObject.name = value; } }
         public Transform transform { get { return m_gameObject.transform; } }
-        public string tag { get; set; }
 
         public T GetComponent<T>() where T : class { return m_gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
@@ -341,7 +337,6 @@ namespace UnityEngine
                 SetLive(IsLive());
             }
         }
-        public bool isActiveAndEnabled { get { return m_live; } }
         internal override bool IsLive() { return m_enabled && base.IsLive(); }
     }
 
@@ -355,8 +350,6 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        public bool useGUILayout { get; set; }
-
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             Coroutine co = new Coroutine();
@@ -379,10 +372,9 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine) { m_coroutines.RemoveAll(c => c.m_root == routine); }
         public void StopCoroutine(string methodName) { m_coroutines.RemoveAll(c => c.m_name == methodName); }
-        public void StopAllCoroutines() { m_coroutines.Clear(); }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         Transform m_parent;
         List<Transform> m_children = new List<Transform>();
@@ -394,7 +386,6 @@ namespace UnityEngine
         internal List<Transform> Children() { return new List<Transform>(m_children); }
         public int childCount { get { return m_children.Count; } }
         public Transform GetChild(int index) { return m_children[index]; }
-        public IEnumerator GetEnumerator() { return Children().GetEnumerator(); }
         public Transform root { get { return null == m_parent ? this : m_parent.root; } }
 
         public Transform parent
