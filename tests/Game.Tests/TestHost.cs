@@ -106,7 +106,8 @@ public sealed class CdnServer : IDisposable
 
     public void Dispose()
     {
-        m_process.Kill();
+        // SIGTERM, so the server removes its folder.
+        Process.Start("kill", m_process.Id.ToString()).WaitForExit();
         m_process.WaitForExit();
     }
 }
