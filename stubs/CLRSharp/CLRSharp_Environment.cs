@@ -49,7 +49,7 @@ namespace CLRSharp
                 {
                     continue;
                 }
-                ICLRType clrType = new CLRType(typeDef.FullName, type);
+                ICLRType clrType = new CLRType(type);
                 m_moduleTypes[typeDef.FullName] = clrType;
                 m_types[type] = clrType;
             }
@@ -73,7 +73,7 @@ namespace CLRSharp
             ICLRType type;
             if (!m_types.TryGetValue(systemType, out type))
             {
-                type = new CLRType(systemType.FullName, systemType);
+                type = new CLRType(systemType);
                 m_types[systemType] = type;
             }
             return type;

@@ -5,7 +5,6 @@ namespace CLRSharp
 {
     public interface ICLRType
     {
-        string Name { get; }
         System.Type TypeForSystem { get; }
         /// <summary>
         /// The method of that name whose parameter types are exactly those of types; ".ctor" is the
@@ -18,18 +17,11 @@ namespace CLRSharp
     {
         const BindingFlags c_flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
 
-        string m_name;
         System.Type m_type;
 
-        public CLRType(string name, System.Type type)
+        public CLRType(System.Type type)
         {
-            m_name = name;
             m_type = type;
-        }
-
-        public string Name
-        {
-            get { return m_name; }
         }
 
         public System.Type TypeForSystem

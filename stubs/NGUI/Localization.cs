@@ -1,5 +1,4 @@
-// Replacement of NGUI's Localization: the language assets and the current language's "key = value" texts.
-using System.Collections.Generic;
+// Replacement of NGUI's Localization: the language assets and the current language's asset.
 using UnityEngine;
 
 public class Localization : MonoBehaviour
@@ -14,7 +13,7 @@ public class Localization : MonoBehaviour
     public TextAsset[] languages;
 
     string m_language;
-    Dictionary<string, string> m_texts = new Dictionary<string, string>();
+    TextAsset m_languageAsset;
 
     void Awake()
     {
@@ -31,7 +30,7 @@ public class Localization : MonoBehaviour
 
     /// <summary>
     /// Setting it loads that language: the asset of that name in languages, else Resources.Load of
-    /// the name. A language without an asset has no texts.
+    /// the name; null when there is none.
     /// </summary>
     public string currentLanguage
     {
@@ -42,8 +41,6 @@ public class Localization : MonoBehaviour
         set
         {
             m_language = value;
-            m_texts.Clear();
-
             TextAsset asset = null;
             if (languages != null)
             {
@@ -60,28 +57,7 @@ public class Localization : MonoBehaviour
             {
                 asset = Resources.Load(value) as TextAsset;
             }
-            if (asset != null)
-            {
-                _Parse(asset.text);
-            }
-        }
-    }
-
-    void _Parse(string text)
-    {
-        string[] lines = text.Split('\n');
-        for (int i = 0; i < lines.Length; ++i)
-        {
-            int eq = lines[i].IndexOf('=');
-            if (eq <= 0)
-            {
-                continue;
-            }
-            string key = lines[i].Substring(0, eq).Trim();
-            if (key.Length > 0)
-            {
-                m_texts[key] = lines[i].Substring(eq + 1).Trim();
-            }
+            m_languageAsset = asset;
         }
     }
 }
