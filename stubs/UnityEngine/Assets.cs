@@ -67,8 +67,8 @@ namespace UnityEngine
     public class Renderer : Component
     {
         Material m_instance;
-        public bool enabled { get; set; } = true;
-        public Material sharedMaterial { get; set; }
+        [field: SerializeField] public bool enabled { get; set; } = true;
+        [field: SerializeField] public Material sharedMaterial { get; set; }
 
         // Reading it gives the renderer its own copy of the shared material, as the engine does.
         public Material material
@@ -107,19 +107,19 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        public Mesh mesh { get; set; }
+        [field: SerializeField] public Mesh mesh { get; set; }
     }
 
     public class Collider : Component
     {
-        public bool enabled { get; set; } = true;
+        [field: SerializeField] public bool enabled { get; set; } = true;
     }
 
     public class ParticleSystem : Component
     {
-        public int particleCount { get; set; }
-        public float emissionRate { get; set; }
-        public bool enableEmission { get; set; } = true;
+        [field: SerializeField] public int particleCount { get; set; }
+        [field: SerializeField] public float emissionRate { get; set; }
+        [field: SerializeField] public bool enableEmission { get; set; } = true;
     }
 
     public class AnimationClip : Object
@@ -129,6 +129,7 @@ namespace UnityEngine
 
     public enum WrapMode { Once = 1, Loop = 2 }
 
+    [Serializable]
     public class AnimationState
     {
         public AnimationClip clip;
@@ -141,16 +142,17 @@ namespace UnityEngine
     // Plays clips by name; the clock advances each frame while the component is enabled.
     public class Animation : Behaviour
     {
-        Dictionary<string, AnimationState> m_states = new Dictionary<string, AnimationState>();
+        [SerializeField] List<AnimationState> m_states = new List<AnimationState>();
         AnimationState m_playing;
 
-        public AnimationState this[string name] { get { AnimationState s; return m_states.TryGetValue(name, out s) ? s : null; } }
+        public AnimationState this[string name] { get { return m_states.Find(s => s.name == name); } }
         public bool isPlaying { get { return null != m_playing; } }
         public bool IsPlaying(string name) { return null != m_playing && m_playing.name == name; }
 
         public void AddClip(AnimationClip clip, string newName)
         {
-            m_states[newName] = new AnimationState { clip = clip, name = newName };
+            m_states.RemoveAll(s => s.name == newName);
+            m_states.Add(new AnimationState { clip = clip, name = newName });
         }
 
         public bool Play(string name)

@@ -122,11 +122,12 @@ namespace UnityEngine
             return list;
         }
 
+        // A behaviour gets its frame messages once it has started.
         static void SendAll(string message)
         {
             foreach (Component c in Live())
             {
-                if (c.m_live)
+                if (c.m_live && (c.m_started || !(c is MonoBehaviour)))
                     c.Send(message, null, false);
             }
         }
@@ -377,7 +378,7 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat, Clamp }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute { public RequireComponent(Type type) { } }
+    public class RequireComponent : Attribute { internal Type m_type; public RequireComponent(Type type) { m_type = type; } }
     public class AddComponentMenu : Attribute { public AddComponentMenu(string menuName) { } }
     [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute { }

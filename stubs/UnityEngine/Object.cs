@@ -1,7 +1,7 @@
 // Stand-in of the Unity engine's object model: Object, GameObject, Component, Behaviour, MonoBehaviour
 // and Transform. Messages (Awake, OnEnable, Start, Update, ...) are called by reflection, as the engine
-// does; Instantiate copies an object tree with its serialized fields, pointing references inside the
-// tree at the copies.
+// does; Instantiate copies an object tree with the serialized fields of every component, the engine's
+// own included, pointing references inside the tree at the copies.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -99,14 +99,14 @@ namespace UnityEngine
             return dst;
         }
 
-        // Serialized fields only: public ones and those marked SerializeField.
+        // Serialized fields only: public ones and those marked SerializeField; delegates are not serialized.
         static void CopyFields(object src, object dst, Dictionary<Object, Object> map)
         {
-            for (Type t = src.GetType(); null != t && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = src.GetType(); null != t; t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false))
+                    if ((!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || typeof(Delegate).IsAssignableFrom(f.FieldType))
                         continue;
                     f.SetValue(dst, Remap(f.GetValue(src), map));
                 }
@@ -191,8 +191,14 @@ namespace UnityEngine
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
+        // The components that the type requires come first, when missing.
         public Component AddComponent(Type type)
         {
+            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
+            {
+                if (null == GetComponent(req.m_type))
+                    AddComponent(req.m_type);
+            }
             Component c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
             m_components.Add(c);

@@ -87,6 +87,7 @@ public class ChannelTests : IClassFixture<CdnServer>
             Assert.True(TestHost.Until(() => GameObject.Find("start").GetComponent<UIGameStarter>().enabled));
             TestHost.Frames(1);
             Assert.Empty(Host.Buttons);
+            Assert.DoesNotContain(Host.Logs, l => l.StartsWith("Error"));
             Assert.Equal("1", File.ReadAllText(root + "/LocalChannel.txt"));
             Assert.True(File.Exists(root + "/uiResAll.1"));
         }

@@ -98,7 +98,6 @@ public class DancerTests
         GameObject dancer = new GameObject("dancer");
         GameObject t = TestHost.Child(dancer, "trail");
         t.transform.localPosition = new Vector3(0, 0, 1);
-        t.AddComponent<MeshFilter>();
         SkinedTrail trail = t.AddComponent<SkinedTrail>();
         Mesh mesh = t.GetComponent<MeshFilter>().mesh;
         trail.watchBonePath = "Hips/Hand";

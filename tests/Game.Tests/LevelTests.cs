@@ -19,8 +19,11 @@ public class LevelTests
     {
         TestHost.Fresh();
         GameObject page = new GameObject("scene");
-        TestHost.Child(page, "Stage");
-        TestHost.Child(page, "Lights");
+        TestHost.Child(page, "Stage").AddComponent<UILabel>().text = "Welcome";
+        SceneOwned003 lights = TestHost.Child(page, "Lights").AddComponent<SceneOwned003>();
+        MeshRenderer light = TestHost.Child(lights.gameObject, "Light").AddComponent<MeshRenderer>();
+        light.sharedMaterial = new Material(Shader.Find("Lit"));
+        lights.m_EffectLight = new[] { light, light };
         Host.RegisterResource("Pages/song01/scene", page);
         Proxy();
         GameObject old = new GameObject("old");
@@ -38,6 +41,10 @@ public class LevelTests
         Assert.Equal(0, shows);
         Assert.True(Levels.IsLevel("song01"));
         Assert.False(Levels.IsLevel("Song01"));
+        // The copied page keeps its engine components' state: the light's material, the label's text.
+        TestHost.Frames(1);
+        Assert.DoesNotContain(Host.Logs, l => l.StartsWith("Error"));
+        Assert.Equal("Welcome", GameObject.Find("Stage").GetComponent<UILabel>().text);
     }
 
     [Fact]

@@ -137,8 +137,8 @@ public class StageTests
         TestHost.Fresh();
         RenderSettings.ambientLight = Color.red;
         GameObject go = new GameObject("amb");
-        Animation anim = go.AddComponent<Animation>();
         SceneAmbient a = go.AddComponent<SceneAmbient>();
+        Animation anim = go.GetComponent<Animation>();
         TestHost.Frames(1);
         Assert.Equal(Color.red, a.m_AmbientColor);
         a.m_AmbientColor = Color.green;
