@@ -541,6 +541,7 @@ public class CUIResWWW
                 File.Delete(tmpDyn);
             }
             m_webHelp = new BelterioWebHelp();
+            m_lastDownLoaded = 0;
             m_webHelp.Download(m_urlVersionDownLoad.GetUrl(), tmpDyn);
         }
     }
@@ -694,6 +695,7 @@ public class CUIResWWW
             File.Delete(tmpDyn);
         }        
         m_webHelp = new BelterioWebHelp();
+        m_lastDownLoaded = 0;
         m_webHelp.Download(m_urlCodeDownLoad.GetUrl() + version + "/belterio_dyn.bytes", tmpDyn);
     }
 
@@ -714,6 +716,7 @@ public class CUIResWWW
 
         Debug.Log("LOAD UI VERSION:" + version);
         m_webHelp = new BelterioWebHelp();
+        m_lastDownLoaded = 0;
         m_webHelp.Download(m_urlResDownload.GetUrl() + version + ".zip", CIOVar.GetUserRootPath() + "/uiResAll." + version.ToString());
     }
 
@@ -727,6 +730,7 @@ public class CUIResWWW
 
         Debug.Log("LOAD UI VERSION FULL:" + m_remoteUIVersion);
         m_webHelp = new BelterioWebHelp();
+        m_lastDownLoaded = 0;
         m_webHelp.Download(string.Format("{0}full/{1:D}_full.zip", m_urlResDownload.GetUrl(), m_remoteUIVersion), string.Format("{0}/uiResAll_full.{1:D}", CIOVar.GetUserRootPath(), m_remoteUIVersion));
     }
 
