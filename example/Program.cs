@@ -74,11 +74,10 @@ public static class Program
                     Console.WriteLine("[page] " + (lastText = page.m_labelText.text));
                 if (page.m_sizeText.text != lastSize && !string.IsNullOrEmpty(page.m_sizeText.text))
                     Console.WriteLine("[size] " + (lastSize = page.m_sizeText.text));
+                CUIResWWW.CUIResWWWState state = CUIResWWW.GetInstance().GetCheckState();
+                if (state != lastState)
+                    Console.WriteLine("[state] " + (int)(lastState = state) + " " + state);
             }
-
-            CUIResWWW.CUIResWWWState state = CUIResWWW.GetInstance().GetCheckState();
-            if (state != lastState)
-                Console.WriteLine("[state] " + (int)(lastState = state) + " " + state);
 
             GameObject box = GameObject.Find("updatePg/UI Root (2D)/Camera/msgBox");
             if (null != box)
