@@ -22,8 +22,7 @@ namespace CLRSharp
         }
 
         /// <summary>
-        /// Reads the module in dll; symbols are read from pdb through debugProvider when pdb is not
-        /// null. Throws when the bytes are not a module.
+        /// Reads the module in dll; no symbols are read. Throws when the bytes are not a module.
         /// </summary>
         public void LoadModule(Stream dll, Stream pdb, ISymbolReaderProvider debugProvider)
         {
@@ -31,14 +30,7 @@ namespace CLRSharp
             dll.CopyTo(buffer);
             byte[] bytes = buffer.ToArray();
 
-            ReaderParameters parameters = new ReaderParameters();
-            if (pdb != null)
-            {
-                parameters.ReadSymbols = true;
-                parameters.SymbolReaderProvider = debugProvider;
-                parameters.SymbolStream = pdb;
-            }
-            ModuleDefinition module = ModuleDefinition.ReadModule(new MemoryStream(bytes), parameters);
+            ModuleDefinition module = ModuleDefinition.ReadModule(new MemoryStream(bytes));
             Assembly assembly = Assembly.Load(bytes);
 
             foreach (TypeDefinition typeDef in module.GetTypes())

@@ -1,4 +1,4 @@
-// Replacement of NGUI's Localization: the language assets and the current language's asset.
+// Replacement of NGUI's Localization: the language assets and the current language's name.
 using UnityEngine;
 
 public class Localization : MonoBehaviour
@@ -11,9 +11,6 @@ public class Localization : MonoBehaviour
     }
 
     public TextAsset[] languages;
-
-    string m_language;
-    TextAsset m_languageAsset;
 
     void Awake()
     {
@@ -28,36 +25,5 @@ public class Localization : MonoBehaviour
         }
     }
 
-    /// <summary>
-    /// Setting it loads that language: the asset of that name in languages, else Resources.Load of
-    /// the name; null when there is none.
-    /// </summary>
-    public string currentLanguage
-    {
-        get
-        {
-            return m_language;
-        }
-        set
-        {
-            m_language = value;
-            TextAsset asset = null;
-            if (languages != null)
-            {
-                for (int i = 0; i < languages.Length; ++i)
-                {
-                    if (languages[i] != null && languages[i].name == value)
-                    {
-                        asset = languages[i];
-                        break;
-                    }
-                }
-            }
-            if (asset == null && !string.IsNullOrEmpty(value))
-            {
-                asset = Resources.Load(value) as TextAsset;
-            }
-            m_languageAsset = asset;
-        }
-    }
+    public string currentLanguage { get; set; }
 }
