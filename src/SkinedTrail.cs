@@ -76,6 +76,7 @@ public class SkinedTrail : MonoBehaviour
         if (null!=m_Mesh)
         {
             m_Mesh.Clear();
+            _listTrailNode.Clear();
         }
     }
 
@@ -215,7 +216,7 @@ public class SkinedTrail : MonoBehaviour
             }
             else
             {
-                vDir2 = vDir1.normalized;
+                vDir2 = vDir2.normalized;
                 vDir1.x = vDir2.x;
                 vDir1.y = vDir2.y;
                 vDir1.z = 0f;

@@ -92,7 +92,7 @@ public class DancerTests
     }
 
     [Fact]
-    public void TrailFollowsTheBoneAndResetsOnAJump()
+    public void TrailFollowsTheBoneAndResetsOnAJumpOrAClear()
     {
         TestHost.Fresh();
         GameObject dancer = new GameObject("dancer");
@@ -106,14 +106,22 @@ public class DancerTests
         Transform hand = TestHost.Child(TestHost.Child(dancer, "Hips"), "Hand").transform;
         for (int i = 0; i < 5; i++)
         {
-            hand.position = new Vector3(i * 0.5f, 0, 0);
+            hand.position = new Vector3(i * 0.5f, 0, i * 0.5f);
             Host.Step(0.05f);
         }
-        // 3 nodes at most; the newest is 0.2 wide across its motion, in the trail's space.
+        // 3 nodes at most; the newest is 0.2 wide across its XY motion, in the trail's space.
         Assert.Equal(6, mesh.vertices.Length);
-        Assert.Equal(new Vector3(2f, 0.1f, -1f), mesh.vertices[0]);
-        Assert.Equal(new Vector3(2f, -0.1f, -1f), mesh.vertices[1]);
+        Assert.Equal(new Vector3(2f, 0.1f, 1f), mesh.vertices[0]);
+        Assert.Equal(new Vector3(2f, -0.1f, 1f), mesh.vertices[1]);
         hand.position = new Vector3(5f, 0, 0);
+        Host.Step(0.05f);
+        Assert.Empty(mesh.vertices);
+        hand.position = new Vector3(5.5f, 0, 0);
+        Host.Step(0.05f);
+        Assert.Equal(4, mesh.vertices.Length);
+        // After a clear the next sample starts a new trail.
+        trail.ClearTail();
+        hand.position = new Vector3(6f, 0, 0);
         Host.Step(0.05f);
         Assert.Empty(mesh.vertices);
     }
