@@ -61,6 +61,7 @@ public class CDebugInv : MonoBehaviour
         if (!m_webHelp.Successed)
         {
             m_webHelp = null;
+            ChooseInv(null);
             return;
         }
 
@@ -339,8 +340,7 @@ public class CDebugInv : MonoBehaviour
     }
     private void LoadChannelFlag()
     {
-        // The saved id is read back as UTF-8 but written with Encoding.Default; a non-ASCII id can
-        // come back changed and then fail to match.
+        // The saved id is written and read back as UTF-8.
         byte[] bytes = CReadVar.ReadFile("LocalChannel.txt");
         s_strLastChannel = (null != bytes && 0 < bytes.Length) ? Encoding.UTF8.GetString(bytes, 0, bytes.Length) : string.Empty;
     }
@@ -355,7 +355,7 @@ public class CDebugInv : MonoBehaviour
             {
                 File.Delete(filePath);
             }
-            byte[] buf = System.Text.Encoding.Default.GetBytes(strChannelName);
+            byte[] buf = System.Text.Encoding.UTF8.GetBytes(strChannelName);
 
             // FileMode.Create truncates, so the single file always holds just the latest id.
             FileStream file = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.Write);

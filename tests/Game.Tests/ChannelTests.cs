@@ -79,9 +79,9 @@ public class ChannelTests : IClassFixture<CdnServer>
     }
 
     [Fact]
-    public void AnEmptyOrBrokenListGoesOnWithNoChannel()
+    public void AnEmptyBrokenOrMissingListGoesOnWithNoChannel()
     {
-        foreach (string list in new[] { "cfg_empty.html", "cfg_broken.html" })
+        foreach (string list in new[] { "cfg_empty.html", "cfg_broken.html", "cfg_missing.html" })
         {
             string root = Start(list, "1");
             Assert.True(TestHost.Until(() => GameObject.Find("start").GetComponent<UIGameStarter>().enabled));
