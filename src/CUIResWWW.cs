@@ -479,7 +479,7 @@ public class CUIResWWW
                     char ch = tmpLabor[tmpLabor.Length - 1];
                     if (ch == '\r' || ch == '\n')
                     {
-                        tmpLabor = tmpLabor.Substring(0, tmpLabor.Length - 1);
+                        tmpLabor = tmpLabor.TrimEnd('\r', '\n');
                     }
                     m_urlResDownload.Parse(tmpLabor);
                 }
@@ -491,7 +491,7 @@ public class CUIResWWW
                         char ch = tmpLabor[tmpLabor.Length - 1];
                         if (ch == '\r' || ch == '\n')
                         {
-                            tmpLabor = tmpLabor.Substring(0, tmpLabor.Length - 1);
+                            tmpLabor = tmpLabor.TrimEnd('\r', '\n');
                         }
                         m_urlCodeDownLoad.Parse(tmpLabor);
                     }

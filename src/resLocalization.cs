@@ -8,6 +8,7 @@ public class resLocalization : MonoBehaviour {
     public bool m_IsRenderer;
     public Transform m_Target;
     public string m_ResourcePath;
+    private Material m_matLocalized;
 
     public void ChangePath(string path)
     {
@@ -39,11 +40,14 @@ public class resLocalization : MonoBehaviour {
                 if (null != curRender)
                 {
                     // Each call makes a new material with the current shader, or
-                    // "Unlit/Transparent Colored" when there is none.
+                    // "Unlit/Transparent Colored" when there is none, and destroys the one made
+                    // by the call before.
                     string shaderName = (null != curRender.sharedMaterial) ? curRender.sharedMaterial.shader.name : "Unlit/Transparent Colored";
                     Material curMat = new Material(Shader.Find(shaderName));
                     curMat.mainTexture = texture;
                     curRender.sharedMaterial = curMat;
+                    NGUITools.DestroyImmediate(m_matLocalized);
+                    m_matLocalized = curMat;
                 }
             }
             else

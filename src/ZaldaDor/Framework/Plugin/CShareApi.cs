@@ -64,6 +64,11 @@ namespace ZaldaDor.Framework.Plugin
 		public void ScreenShotShare(GameObject obj,string text)
 		{
 			//截图
+			// An object hidden for a capture that is still pending is shown again.
+			if(m_obj != null)
+			{
+				m_obj.SetActive(true);
+			}
 			m_obj = obj;
 			b_task = true;
 			if(m_obj !=  null)
