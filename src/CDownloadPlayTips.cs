@@ -19,7 +19,7 @@ public class CDownloadPlayTips : MonoBehaviour
     // position
     private int m_posIndex;
     private int m_postarget;
-    private float m_curPosTimeLabor;
+    private float m_curPosTimeCounter;
     // avatar
     private float m_bShowTime;
     private int m_bShowIndex;
@@ -47,7 +47,7 @@ public class CDownloadPlayTips : MonoBehaviour
         m_postarget = 0;
         m_avatarRoot.transform.localPosition = m_posArray[0].localPosition;
         // Negative until the first tap; ignored while m_posIndex equals m_postarget.
-        m_curPosTimeLabor = -1.0f;
+        m_curPosTimeCounter = -1.0f;
         m_listShowText = new List<string>();
         m_curShowTextIndex = -1;
 
@@ -109,17 +109,17 @@ public class CDownloadPlayTips : MonoBehaviour
         
         if( m_posIndex != m_postarget )
         {
-            m_curPosTimeLabor += Time.deltaTime;
+            m_curPosTimeCounter += Time.deltaTime;
             // Fade-in lasts 0.3 s; alpha rises from 0.2 at 2.6 per second, reaching about 0.98
             // just before it snaps to full.
-            if( m_curPosTimeLabor > 0.3f )
+            if( m_curPosTimeCounter > 0.3f )
             {
                 m_posIndex = m_postarget;
                 m_avatar.color = new Color( 1.0f, 1.0f, 1.0f, 1.0f);
             }
             else
             {
-                m_avatar.color = new Color( 1.0f, 1.0f, 1.0f, 0.2f + 2.6f * m_curPosTimeLabor);
+                m_avatar.color = new Color( 1.0f, 1.0f, 1.0f, 0.2f + 2.6f * m_curPosTimeCounter);
             }
         }
     }
@@ -129,7 +129,7 @@ public class CDownloadPlayTips : MonoBehaviour
         // -1 never equals a valid target, which starts the fade in Update.
         m_posIndex = -1;
         m_postarget = RandomExcept(0, m_posArray.Length, m_postarget);
-        m_curPosTimeLabor = 0;
+        m_curPosTimeCounter = 0;
         m_avatarRoot.transform.localPosition = m_posArray[m_postarget].localPosition;
 
         if ((null != m_textLabel) && (0 < m_listShowText.Count))

@@ -17,10 +17,10 @@ public class CUIResWWW
     bool m_bIsEnableCode;
     bool m_bIsEnableResource;
 
-    CUrlLabor m_urlProxyURL;
-    public CUrlLabor m_urlVersionDownLoad;
-    public CUrlLabor m_urlCodeDownLoad;
-    public CUrlLabor m_urlResDownload;    
+    CUrlList m_urlProxyURL;
+    public CUrlList m_urlVersionDownLoad;
+    public CUrlList m_urlCodeDownLoad;
+    public CUrlList m_urlResDownload;    
 
     string m_remoteCodeVersion;
     int m_remoteUIVersion;
@@ -47,10 +47,10 @@ public class CUIResWWW
         m_bUseWWWType = false;
         m_bUseProxy = false;
         m_GameStartInstance = null;
-        m_urlVersionDownLoad = new CUrlLabor();
-        m_urlCodeDownLoad = new CUrlLabor();
-        m_urlResDownload = new CUrlLabor();
-        m_urlProxyURL = new CUrlLabor();
+        m_urlVersionDownLoad = new CUrlList();
+        m_urlCodeDownLoad = new CUrlList();
+        m_urlResDownload = new CUrlList();
+        m_urlProxyURL = new CUrlList();
 		m_bSkipComfirmBox = false;
 
         CUIResVersionCfg.GetInstance();
@@ -468,32 +468,32 @@ public class CUIResWWW
             if(2 <= urlPair.Length)
             {
                 m_bUseProxy = true;
-                string tmpLabor = urlPair[0];
-                if (!string.IsNullOrEmpty(tmpLabor))
+                string tmpUrls = urlPair[0];
+                if (!string.IsNullOrEmpty(tmpUrls))
                 {
-                    m_urlVersionDownLoad.Parse(tmpLabor);
+                    m_urlVersionDownLoad.Parse(tmpUrls);
                 }
-                tmpLabor = urlPair[1];
-                if (!string.IsNullOrEmpty(tmpLabor))
+                tmpUrls = urlPair[1];
+                if (!string.IsNullOrEmpty(tmpUrls))
                 {
-                    char ch = tmpLabor[tmpLabor.Length - 1];
+                    char ch = tmpUrls[tmpUrls.Length - 1];
                     if (ch == '\r' || ch == '\n')
                     {
-                        tmpLabor = tmpLabor.TrimEnd('\r', '\n');
+                        tmpUrls = tmpUrls.TrimEnd('\r', '\n');
                     }
-                    m_urlResDownload.Parse(tmpLabor);
+                    m_urlResDownload.Parse(tmpUrls);
                 }
                 if (3 <= urlPair.Length)
                 {
-                    tmpLabor = urlPair[2];
-                    if (!string.IsNullOrEmpty(tmpLabor))
+                    tmpUrls = urlPair[2];
+                    if (!string.IsNullOrEmpty(tmpUrls))
                     {
-                        char ch = tmpLabor[tmpLabor.Length - 1];
+                        char ch = tmpUrls[tmpUrls.Length - 1];
                         if (ch == '\r' || ch == '\n')
                         {
-                            tmpLabor = tmpLabor.TrimEnd('\r', '\n');
+                            tmpUrls = tmpUrls.TrimEnd('\r', '\n');
                         }
-                        m_urlCodeDownLoad.Parse(tmpLabor);
+                        m_urlCodeDownLoad.Parse(tmpUrls);
                     }
                 }
             }
@@ -873,7 +873,7 @@ public class CUIResWWW
                     return;
                 }
 
-                string strLabor = null;
+                string strUrls = null;
 
                 for (int i = 0; i < nodeList.Count; ++i)
                 {
@@ -881,20 +881,20 @@ public class CUIResWWW
 
                     if (0 == nodeVar.Name.CompareTo("proxy"))
                     {
-                        strLabor = nodeVar.GetAttribute("download");
-                        strLabor = CPluginConfig.getInstance().GetConfigString("resProxy", strLabor);
-                        Debug.Log(">>>>>>>>>>>>>strLabor : " + strLabor);
-                        if (!string.IsNullOrEmpty(strLabor))
+                        strUrls = nodeVar.GetAttribute("download");
+                        strUrls = CPluginConfig.getInstance().GetConfigString("resProxy", strUrls);
+                        Debug.Log(">>>>>>>>>>>>>strUrls : " + strUrls);
+                        if (!string.IsNullOrEmpty(strUrls))
                         {
-                            m_urlProxyURL.Parse(strLabor);
+                            m_urlProxyURL.Parse(strUrls);
                             m_urlProxyURL.FormatVersion();
                         }
                     }
                     else if (0 == nodeVar.Name.CompareTo("version"))
                     {
-                        strLabor = nodeVar.GetAttribute("download");
+                        strUrls = nodeVar.GetAttribute("download");
 
-                        if (string.IsNullOrEmpty(strLabor))
+                        if (string.IsNullOrEmpty(strUrls))
                         {
                             m_bIsEnableCode = false;
                             m_bIsEnableResource = false;
@@ -902,36 +902,36 @@ public class CUIResWWW
                         }
                         else
                         {
-                            m_urlVersionDownLoad.Parse(strLabor);
+                            m_urlVersionDownLoad.Parse(strUrls);
                         }
                     }
                     else if (0 == nodeVar.Name.CompareTo("res"))
                     {
-                        strLabor = nodeVar.GetAttribute("download");
+                        strUrls = nodeVar.GetAttribute("download");
 
-                        if (!string.IsNullOrEmpty(strLabor))
+                        if (!string.IsNullOrEmpty(strUrls))
                         {
                             m_bIsEnableResource = true;
-                            m_urlResDownload.Parse(strLabor);
+                            m_urlResDownload.Parse(strUrls);
                             CModuleManager.DoEnableUIPkg();
                         }
                     }
                     else if (0 == nodeVar.Name.CompareTo("code"))
                     {
-                        strLabor = nodeVar.GetAttribute("download");
+                        strUrls = nodeVar.GetAttribute("download");
 
-                        if (!string.IsNullOrEmpty(strLabor))
+                        if (!string.IsNullOrEmpty(strUrls))
                         {
                             m_bIsEnableCode = true;
-                            m_urlCodeDownLoad.Parse(strLabor);
+                            m_urlCodeDownLoad.Parse(strUrls);
                             CModuleManager.DoEnableDynamicCode();
                         }
                     }
                     else if(0 == nodeVar.Name.CompareTo("skipConfirm"))
                     {
-                        strLabor = nodeVar.GetAttribute("val");
+                        strUrls = nodeVar.GetAttribute("val");
 
-                        if (!string.IsNullOrEmpty(strLabor) && 0 != string.Compare("0", strLabor))
+                        if (!string.IsNullOrEmpty(strUrls) && 0 != string.Compare("0", strUrls))
                         {
                             m_bSkipComfirmBox = true;
                         }
@@ -1029,22 +1029,22 @@ public class CUIResWWW
     #endregion
     
     /// <summary>
-    /// URL labor
+    /// URL list, tried in turn
     /// </summary>
-    public class CUrlLabor
+    public class CUrlList
     {
-        int m_labor;
+        int m_curIndex;
         List<string> m_urlList;
 
-        public CUrlLabor()
+        public CUrlList()
         {
-            this.m_labor = 0;
+            this.m_curIndex = 0;
             this.m_urlList = new List<string>();
         }
 
         public void Parse(string localText)
         {
-            m_labor = 0;
+            m_curIndex = 0;
             m_urlList.Clear();
             string[] tmpArray = localText.Split(';');
             for (int imm = 0; imm < tmpArray.Length; ++imm)
@@ -1058,27 +1058,27 @@ public class CUIResWWW
 
         public void Reset()
         {
-            m_labor = 0;
+            m_curIndex = 0;
         }
 
         public bool Next()
         {
-            if (m_urlList.Count <= m_labor + 1)
+            if (m_urlList.Count <= m_curIndex + 1)
             {
                 return false;
             }
             
-            m_labor++;
+            m_curIndex++;
             return true;
         }
 
         public string GetUrl()
         {
-            if(m_urlList.Count <= m_labor)
+            if(m_urlList.Count <= m_curIndex)
             {
                 return string.Empty;
             }
-            return m_urlList[m_labor];
+            return m_urlList[m_curIndex];
         }
 
         //如果URL中有带{0}的，则用APP版本号进行拼接。

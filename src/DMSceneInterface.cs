@@ -8,17 +8,17 @@ public class DMSceneInterface
     /// </summary>
     public static DMRole GetRole(int index)
     {
-        int labor = 0;
+        int activeIndex = 0;
         for (int i = 0; i < DMRole.s_roles.Count; i++)
         {
             DMRole role = DMRole.s_roles[i];
             if (null != role && role.gameObject.activeInHierarchy)
             {
-                if (labor == index)
+                if (activeIndex == index)
                 {
                     return role;
                 }
-                labor++;
+                activeIndex++;
             }
         }
         return null;

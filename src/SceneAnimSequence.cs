@@ -8,13 +8,13 @@ public class SceneAnimSequence : MonoBehaviour {
     public AnimationClip[]  m_list;
     public int              ScenePointIndex = 0;
 
-    private float               m_timeLabor = 0f;
+    private float               m_timeCounter = 0f;
     private int                 m_activeIndex = 0;
 
 	// Use this for initialization
 	void Start () {
         // -1 means idle. Start leaves it there only if PlayNext finds nothing to play.
-        m_timeLabor = -1f;
+        m_timeCounter = -1f;
         m_activeIndex = 0;
         PlayNext();
 	}
@@ -23,12 +23,12 @@ public class SceneAnimSequence : MonoBehaviour {
 	void LateUpdate () {
         // -1 is the stop mark. A timer that just expired sits a frame's delta below 0, above -0.5,
         // and is reset by PlayNext that same frame.
-        if (-0.5f > m_timeLabor) {
+        if (-0.5f > m_timeCounter) {
             return;
         }
 
-        m_timeLabor -= Time.deltaTime;
-        if (0f > m_timeLabor) {
+        m_timeCounter -= Time.deltaTime;
+        if (0f > m_timeCounter) {
             PlayNext();
         }
 	}
@@ -47,7 +47,7 @@ public class SceneAnimSequence : MonoBehaviour {
         }
         // With no role at the point or no clips left, the sequence stops for good.
         if (activeRole == null || m_list == null || m_list.Length <= m_activeIndex) {
-            m_timeLabor = -1f;
+            m_timeCounter = -1f;
             return;
         }
 
@@ -61,11 +61,11 @@ public class SceneAnimSequence : MonoBehaviour {
             activeRole.StopAnim();
             activeRole.PlayAnim(anim, sAnimName, 1f, anim.length, 0f, true, 0f);
             activeRole.ForceUpdate();
-            m_timeLabor = anim.length;
+            m_timeCounter = anim.length;
 
         } else {
             // A null entry is skipped on the next frame, when the zero timer drops below 0.
-            m_timeLabor = 0.0f;
+            m_timeCounter = 0.0f;
         }
     }
 }

@@ -9,7 +9,7 @@ using ZaldaDor.Framework.Misc;
 /// </summary>
 public class SceneLightEffect : MonoBehaviour {
     private List<GameObject> m_list;
-    private float m_timeLabor;
+    private float m_timeCounter;
     private bool m_bShowTime;
     private float m_fCircle;
     private Material m_sharedMat;
@@ -17,7 +17,7 @@ public class SceneLightEffect : MonoBehaviour {
     void Start() {
         m_fCircle = 1.0f;
         m_bShowTime = false;
-        m_timeLabor = 0;
+        m_timeCounter = 0;
         m_sharedMat = new Material(Shader.Find("ZaldaDor/Base/NoLightColor(One Texture)"));
         m_list = new List<GameObject>();
         for (int i = 1; i <= 24; i++) {
@@ -43,10 +43,10 @@ public class SceneLightEffect : MonoBehaviour {
         if (m_bShowTime)
             return;
 
-        m_timeLabor += Time.deltaTime;
+        m_timeCounter += Time.deltaTime;
         // Example at 120 bpm: cycle 1.5 s, and at 2.0 s the fraction is 0.3333.., just past the
         // first threshold, so green starts with fStep near 0.
-        float circleRatio = m_timeLabor / m_fCircle;
+        float circleRatio = m_timeCounter / m_fCircle;
         circleRatio -= Mathf.Floor(circleRatio);
         float fStep = 1.0f;
         Color dstCol = Color.blue;
@@ -84,7 +84,7 @@ public class SceneLightEffect : MonoBehaviour {
     private void OnDefaultEffect(float fTimeDuration)
     {
         m_bShowTime = false;
-        m_timeLabor = 0;
+        m_timeCounter = 0;
         for (int i = 0; i < m_list.Count; i++)
         {
             m_list[i].SetActive(true);

@@ -9,13 +9,13 @@ public class SceneOwned003 : MonoBehaviour
     /// one fades out on m_matActive1.
     /// </summary>
     public MeshRenderer[] m_EffectLight;
-    private float m_fTimeLabor;
+    private float m_fTimeCounter;
     private Material m_matActive0;
     private Material m_matActive1;
 
     void Awake()
     {
-        m_fTimeLabor = 0.0f;
+        m_fTimeCounter = 0.0f;
     }
     void Start()
     {
@@ -45,14 +45,14 @@ public class SceneOwned003 : MonoBehaviour
         if (null == m_EffectLight || 0 == m_EffectLight.Length)
             return;
 
-        m_fTimeLabor += Time.deltaTime;
+        m_fTimeCounter += Time.deltaTime;
 
         float fSingleDuration = 1.0f;
         float fAllDuration = fSingleDuration * m_EffectLight.Length;
         // Example with 4 lights at 5.5 s: wraps to 1.5, current 1, previous 0, fraction 0.5, both
         // alphas 0.75.
-        m_fTimeLabor %= fAllDuration;
-        float fAllStep = m_fTimeLabor / fAllDuration;
+        m_fTimeCounter %= fAllDuration;
+        float fAllStep = m_fTimeCounter / fAllDuration;
         float fIdxCur = fAllStep * m_EffectLight.Length;
         int fIdStep = Mathf.FloorToInt(fIdxCur);
         // For light 0 the previous light is the last one. With a single light both indices match

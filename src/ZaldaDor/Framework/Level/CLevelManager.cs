@@ -11,7 +11,7 @@ namespace ZaldaDor.Framework.Level
     {
         private string m_levelName;
         private int m_realLevelIndex;
-        private int m_levelLabor;
+        private int m_levelCounter;
         private bool m_bEnableAutoLoad;
         private Dictionary<string, int> m_arrayLevel;
         private CLevelManager()
@@ -19,7 +19,7 @@ namespace ZaldaDor.Framework.Level
             m_levelName = "start";
             m_bEnableAutoLoad = false;
             m_realLevelIndex = 0;
-            m_levelLabor = 0;
+            m_levelCounter = 0;
             m_arrayLevel = new Dictionary<string, int>();
             // "start" is fixed at index 0; any other name gets the next number the first time
             // loadedLevel is read.
@@ -71,9 +71,9 @@ namespace ZaldaDor.Framework.Level
                 {
                     return value;
                 }
-                m_levelLabor++;
-                m_arrayLevel.Add(m_levelName, m_levelLabor);
-                return m_levelLabor; 
+                m_levelCounter++;
+                m_arrayLevel.Add(m_levelName, m_levelCounter);
+                return m_levelCounter; 
             }
         }
 
