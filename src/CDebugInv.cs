@@ -61,7 +61,7 @@ public class CDebugInv : MonoBehaviour
         if (!m_webHelp.Successed)
         {
             m_webHelp = null;
-            ChooseInv(null);
+            ChooseChannel(null);
             return;
         }
 
@@ -70,7 +70,7 @@ public class CDebugInv : MonoBehaviour
         string strVal = (null != bytes && 0 < bytes.Length) ? Encoding.UTF8.GetString(bytes, 0, bytes.Length) : string.Empty;
         if (string.IsNullOrEmpty(strVal))
         {
-            ChooseInv(null);
+            ChooseChannel(null);
         }
         else
         {
@@ -178,7 +178,7 @@ public class CDebugInv : MonoBehaviour
             }
             if (GUI.Button(new Rect(x, y, xscale * 180, yscale * 48), val.m_name))
             {
-                ChooseInv(val);
+                ChooseChannel(val);
             }
             // Each other channel takes one 60-unit row, stacked down the left edge.
             y += 60 * yscale;
@@ -190,7 +190,7 @@ public class CDebugInv : MonoBehaviour
             GUI.backgroundColor = Color.green;
             if (GUI.Button(new Rect(0.5f * Screen.width - 100 * xscale, 0.5f * Screen.height - 30 * yscale, xscale * 200, yscale * 60), val.m_name))
             {
-                ChooseInv(val);
+                ChooseChannel(val);
             }
         }
         GUI.backgroundColor = color;
@@ -216,7 +216,7 @@ public class CDebugInv : MonoBehaviour
             // An empty channel list goes on straight away with no channel chosen.
             if (null == childList || 0 == childList.Count)
             {
-                ChooseInv(null);
+                ChooseChannel(null);
                 return;
             }
 
@@ -241,7 +241,7 @@ public class CDebugInv : MonoBehaviour
         catch (System.Exception e)
         {
             Debug.Log(e.Message);
-            ChooseInv(null);
+            ChooseChannel(null);
         }
     }
     private void ClearAllCache()
@@ -292,7 +292,7 @@ public class CDebugInv : MonoBehaviour
             }
         }
     }
-    private void ChooseInv(stChannelVal channelVal)
+    private void ChooseChannel(stChannelVal channelVal)
     {
         s_inited = true;
         // Once set, the selection screen stays hidden for the life of this component.

@@ -21,8 +21,8 @@ public class CDownloadPlayTips : MonoBehaviour
     private int m_postarget;
     private float m_curPosTimeCounter;
     // avatar
-    private float m_bShowTime;
-    private int m_bShowIndex;
+    private float m_showTime;
+    private int m_showIndex;
     private List<string> m_listShowText; 
     private int m_curShowTextIndex;
 
@@ -38,8 +38,8 @@ public class CDownloadPlayTips : MonoBehaviour
 
     void Start ()
     {
-        m_bShowTime = c_timeCircle;
-        m_bShowIndex = 0;
+        m_showTime = c_timeCircle;
+        m_showIndex = 0;
 		this.ChangePicByIndex(0);
         UIEventListener.Get(m_avatarRoot).onClick += OnClkSpriteMmd;
 
@@ -73,19 +73,19 @@ public class CDownloadPlayTips : MonoBehaviour
                 {
                     // The cast throws on a non-element child such as a comment; the empty catch
                     // then keeps every tip read so far and drops the rest.
-                    XmlElement xmlDGHParam = (XmlElement)xmlNodeList.Item(index);
+                    XmlElement xmlTipElement = (XmlElement)xmlNodeList.Item(index);
                     // An entry marked org sets the starting label text instead of joining the
                     // rotating tips.
-                    if (xmlDGHParam.HasAttribute("org"))
+                    if (xmlTipElement.HasAttribute("org"))
                     {
                         if (null != m_textLabel)
                         {
-                            m_textLabel.text = xmlDGHParam.GetAttribute("text");
+                            m_textLabel.text = xmlTipElement.GetAttribute("text");
                         }
                     }
                     else
                     {
-                        m_listShowText.Add(xmlDGHParam.GetAttribute("text"));
+                        m_listShowText.Add(xmlTipElement.GetAttribute("text"));
                     }
                 }
             }
@@ -98,13 +98,13 @@ public class CDownloadPlayTips : MonoBehaviour
 
     void Update ()
     {
-        m_bShowTime -= Time.deltaTime;
-		if (0.0f > m_bShowTime)
+        m_showTime -= Time.deltaTime;
+		if (0.0f > m_showTime)
 		{
-            m_bShowTime = c_timeCircle;
+            m_showTime = c_timeCircle;
 			// m_textures must not be empty, or this divides by zero.
-			m_bShowIndex = (m_bShowIndex + 1) % m_textures.Length;
-            ChangePicByIndex(m_bShowIndex);
+			m_showIndex = (m_showIndex + 1) % m_textures.Length;
+            ChangePicByIndex(m_showIndex);
 		}
         
         if( m_posIndex != m_postarget )

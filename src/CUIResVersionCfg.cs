@@ -11,8 +11,8 @@ using System.IO;
 #endregion
 
 /// <summary>
-/// /// 版本状态
-/// /// </summary>
+/// 版本状态
+/// </summary>
 public class CUIResVersionCfg
 {
     #region 成员
@@ -125,7 +125,7 @@ public class CUIResVersionCfg
     #endregion
 
 
-    #region 办法
+    #region 方法
 
     /// <summary>
     /// 初始化
@@ -183,24 +183,24 @@ public class CUIResVersionCfg
             // The first node is taken as root, so a file starting with an XML declaration yields
             // no state.
             XmlNode xmlRoot = (null == xmldoc) ? null : xmldoc.FirstChild;
-            XmlNodeList xmlBornList = (null == xmlRoot) ? null : xmlRoot.ChildNodes;
+            XmlNodeList xmlChildList = (null == xmlRoot) ? null : xmlRoot.ChildNodes;
 
-            if (null == xmlBornList || 0 == xmlBornList.Count)
+            if (null == xmlChildList || 0 == xmlChildList.Count)
             {
                 return;
             }
 
-            XmlElement xmlBornElement = xmlBornList.Item(0) as XmlElement;
-            if (null == xmlBornElement)
+            XmlElement xmlStateElement = xmlChildList.Item(0) as XmlElement;
+            if (null == xmlStateElement)
             {
                 return;
             }
 
             // GetAttribute gives "" for a missing attribute, so these fields become "" rather than
             // null.
-            m_localCodeVer = xmlBornElement.GetAttribute("localCode");            
+            m_localCodeVer = xmlStateElement.GetAttribute("localCode");            
 
-            string strResVer = xmlBornElement.GetAttribute("localRes");
+            string strResVer = xmlStateElement.GetAttribute("localRes");
             if (!string.IsNullOrEmpty(strResVer))
             {
                 try
@@ -215,8 +215,8 @@ public class CUIResVersionCfg
                 }
             }
 
-            m_downVersion = xmlBornElement.GetAttribute("downVersion");
-            string strDownStep = xmlBornElement.GetAttribute("downStep");
+            m_downVersion = xmlStateElement.GetAttribute("downVersion");
+            string strDownStep = xmlStateElement.GetAttribute("downStep");
             if (!string.IsNullOrEmpty(strDownStep))
             {
                 try
@@ -229,8 +229,8 @@ public class CUIResVersionCfg
                 }
             }
 
-            xmlBornElement = null;
-            xmlBornList = null;
+            xmlStateElement = null;
+            xmlChildList = null;
             xmlRoot = null;
             xmldoc = null;
 

@@ -54,11 +54,11 @@ public class SceneOwned003 : MonoBehaviour
         m_fTimeCounter %= fAllDuration;
         float fAllStep = m_fTimeCounter / fAllDuration;
         float fIdxCur = fAllStep * m_EffectLight.Length;
-        int fIdStep = Mathf.FloorToInt(fIdxCur);
+        int nIdxCur = Mathf.FloorToInt(fIdxCur);
         // For light 0 the previous light is the last one. With a single light both indices match
         // and the first branch wins.
-        int fIdSub = (fIdStep + m_EffectLight.Length - 1) % m_EffectLight.Length;
-        fIdxCur -= fIdStep;
+        int nIdxPrev = (nIdxCur + m_EffectLight.Length - 1) % m_EffectLight.Length;
+        fIdxCur -= nIdxCur;
 
         // Alphas run from 0 to 1.5, not 1.
         m_matActive0.SetFloat("_Alpha", fIdxCur * 1.5f);
@@ -66,13 +66,13 @@ public class SceneOwned003 : MonoBehaviour
 
         for (int i = 0; i < m_EffectLight.Length; i++)
         {
-            if (fIdStep == i)
+            if (nIdxCur == i)
             {
                 m_EffectLight[i].gameObject.SetActive(true);
                 m_EffectLight[i].sharedMaterial = null;
                 m_EffectLight[i].material = m_matActive0;
             }
-            else if ( fIdSub == i )
+            else if ( nIdxPrev == i )
             {
                 m_EffectLight[i].gameObject.SetActive(true);
                 m_EffectLight[i].sharedMaterial = null;

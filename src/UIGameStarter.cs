@@ -53,7 +53,7 @@ public class UIGameStarter : MonoBehaviour
         }
     }
 
-    private int m_bReadyLoad;
+    private int m_nReadyLoad;
     /// <summary>
     /// 0 means no proxy fetch pending, 1 means a fetch is in flight, 2 means it finished and
     /// m_strProxyVal holds its result.
@@ -65,7 +65,7 @@ public class UIGameStarter : MonoBehaviour
     {
         m_nProxyState = 0;
 
-        m_bReadyLoad = 0;
+        m_nReadyLoad = 0;
         m_localState = CUIResWWW.CUIResWWWState.CUIResWWWState_CheckStart;
 
         CUIResWWW.GetInstance().OnResetCfg();
@@ -168,10 +168,10 @@ public class UIGameStarter : MonoBehaviour
 
         // This runs before the state check below, so after End is seen the hand-off fires on the
         // third following Update, leaving the full bar on screen for a few frames.
-        if (0 < m_bReadyLoad)
+        if (0 < m_nReadyLoad)
         {
-            m_bReadyLoad--;
-            if (0 == m_bReadyLoad)
+            m_nReadyLoad--;
+            if (0 == m_nReadyLoad)
             {
                 CDebugInv tmpDebug = GetComponent<CDebugInv>();
                 if (null != tmpDebug)
@@ -199,7 +199,7 @@ public class UIGameStarter : MonoBehaviour
             m_localState = curState;
             if (m_localState == CUIResWWW.CUIResWWWState.CUIResWWWState_End)
             {
-                m_bReadyLoad = 3;
+                m_nReadyLoad = 3;
                 if (null != tmpUpdate1)
                     tmpUpdate1.OnSetStep(1.0f);
             }
