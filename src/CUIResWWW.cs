@@ -144,7 +144,7 @@ public class CUIResWWW
     public string GetSizeText()
     {
         string key = (int)m_ResWWWState + "";
-        if (key == (((int)(CUIResWWWState.CUIResWWWState_UnZipStart_Full)).ToString()))
+        if (key == ((int)CUIResWWWState.CUIResWWWState_UnZipStart_Full).ToString())
         {
             return CUIResWWW.GetInstance().GetCurStep() + "%";
         }
@@ -163,11 +163,11 @@ public class CUIResWWW
             Int64 curDownload = m_webHelp.progress * (Int64)(m_webHelp.curTaskLen * 0.01);
             Int64 curSpeed = curDownload - m_lastDownLoaded;
             m_lastDownLoaded = curDownload;
-            speed = (int)(curSpeed / (m_curTime));
+            speed = (int)(curSpeed / m_curTime);
             m_curTime = 0;
         }
         Int64 downLoaded = m_webHelp.progress * (Int64)(m_webHelp.curTaskLen * 0.01);
-        string speedStr = ToBytesFormat((speed)) + "/S";
+        string speedStr = ToBytesFormat(speed) + "/S";
         if (0 >= downLoaded)
         {
             return string.Empty;

@@ -74,7 +74,7 @@ public class SceneLightEffect : MonoBehaviour {
         {
             // Each third of the cycle shows every third object, and turnNumber 2, 1, 0 shifts
             // which ones.
-            bool bActive = (0 == ((turnNumber + i) % 3)) ? true : false;
+            bool bActive = 0 == (turnNumber + i) % 3;
             m_list[i].SetActive(bActive);
         }
         m_sharedMat.SetColor("_Color", dstCol);

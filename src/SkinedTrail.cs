@@ -99,7 +99,7 @@ public class SkinedTrail : MonoBehaviour
         if (null == m_RootCache)
             return;
 
-        Vector3 vcPos = new Vector3(m_RootCache.position.x, m_RootCache.position.y, m_RootCache.position.z);
+        Vector3 vcPos = m_RootCache.position;
         
         // At least 2 nodes are kept so there is always one segment.
         int nListCount = Mathf.Max(2, fadeOutCount);
@@ -107,7 +107,7 @@ public class SkinedTrail : MonoBehaviour
         if (0 >= _listTrailNode.size)
         {
             stTrailNode nodeNew = new stTrailNode();
-            nodeNew._position = new Vector3(vcPos.x, vcPos.y, vcPos.z);
+            nodeNew._position = vcPos;
 
             m_lastPos.Set(vcPos.x, vcPos.y, vcPos.z);
 
@@ -130,7 +130,7 @@ public class SkinedTrail : MonoBehaviour
         if (2.0f < fDistance)
         {
             stTrailNode nodeNew = new stTrailNode();
-            nodeNew._position = new Vector3(vcPos.x, vcPos.y, vcPos.z);
+            nodeNew._position = vcPos;
             _listTrailNode.Clear();
             _listTrailNode.Add(nodeNew);
             
@@ -140,7 +140,7 @@ public class SkinedTrail : MonoBehaviour
 
         // 计算位移
         stTrailNode nodeNew2 = new stTrailNode();
-        nodeNew2._position = new Vector3(vcPos.x, vcPos.y, vcPos.z);
+        nodeNew2._position = vcPos;
         Matrix4x4 mat = Matrix4x4.TRS(Vector3.zero, m_RootCache.rotation, Vector3.one);
         // The offset turns with the bone but is not scaled. Seed and reset nodes don't get it.
         nodeNew2._position += mat.MultiplyPoint3x4(offset);
@@ -179,7 +179,6 @@ public class SkinedTrail : MonoBehaviour
 
         if (null == m_Indecies || nIndeciesNum != m_Indecies.Length)
         {
-            m_Indecies = null;
             m_Indecies = new int[nIndeciesNum];
             int nNum = nIndeciesNum / 6;
             for (int i = 0; i < nNum; ++i)
@@ -201,7 +200,6 @@ public class SkinedTrail : MonoBehaviour
         Matrix4x4 matWorldToLocal = transform.worldToLocalMatrix;
 
         Vector3 vcLast = vcPosLast;
-        int v = 0;
         for (int i = 0; i < _listTrailNode.size; ++i)
         {
             // Width runs across the XY-plane motion, turned 90° about Z, so Z movement is ignored.
@@ -227,7 +225,7 @@ public class SkinedTrail : MonoBehaviour
             }
             // Divides by nListCount rather than size, so the oldest node stops short of endColor.
             // For example, with 9 nodes the last gets 8/9.
-            float fPer = (float)i / (float)nListCount;
+            float fPer = (float)i / nListCount;
 
             // Positions are world space, so they are converted to this transform's local space.
             m_vertices.Add(matWorldToLocal.MultiplyPoint(_listTrailNode[i]._position - vDir1 * 0.5f * tailWidth));
@@ -241,7 +239,6 @@ public class SkinedTrail : MonoBehaviour
             Color col = Color.Lerp(startColor, endColor, fPer);
             m_colors.Add(col);
             m_colors.Add(col);
-            v++;
         }
 
         m_Mesh.vertices = m_vertices.ToArray();

@@ -16,9 +16,8 @@ public class UILevelProxy : MonoBehaviour
 
         string loadedLevelName = CLevelManager.GetInstance().loadedLevelName;
         DMGameInterface.OnLevelLoadBefore(loadedLevelName);
-        System.Object objCreate = DMMiscInterface.Instantiate(
-            DMMiscInterface.GetPagePrefabName(loadedLevelName, "scene"));
-        GameObject objLoadedScene = objCreate as GameObject;
+        GameObject objLoadedScene = DMMiscInterface.Instantiate(
+            DMMiscInterface.GetPagePrefabName(loadedLevelName, "scene")) as GameObject;
         bool bLoadScene = true;
         if (null == objLoadedScene)
         {

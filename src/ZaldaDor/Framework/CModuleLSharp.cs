@@ -35,7 +35,7 @@ namespace ZaldaDor.Framework
                 Debug.LogError ("[Error OnInitDynamicDllSrc] : " + e.Message);
             }
 
-            return m_moduleIns != null ? true : false;
+            return m_moduleIns != null;
         }
 
         public System.Object CreateInstance(string scriptName)
@@ -172,7 +172,7 @@ namespace ZaldaDor.Framework
 
           // Success is judged by the context, which is only set once loading has finished without
           // throwing.
-          return m_context != null ? true : false;
+          return m_context != null;
         }
 
         public object CreateInstance(string scriptName)

@@ -102,9 +102,7 @@ namespace ZaldaDor.Framework.Plugin
 		
 		public enumLocationState GetState()
 		{
-			enumLocationState state = enumLocationState.enumLocationStatus_Stopped;
-            state = (enumLocationState)AndroidLocationGetStatus();
-			return state;
+			return (enumLocationState)AndroidLocationGetStatus();
 		}
 		
 		public void OpenSetting()
